@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class GTVRBGScaler : MonoBehaviour {
+
+	// Use this for initialization
+	void Start () {
+		this.transform.localScale = Vector3.one * GTUIManagerBase.GetBGScale();
+	}
+}
