@@ -1204,7 +1204,7 @@ public class GTLogoAndUpdater : MonoBehaviour
     static readonly string[] s_ResFiles = new string[]{
         "DEF_DATA",
         "res_version.txt",
-        "Geart3D.dll",
+        "Ixnevia3D.dll",
     };
 
 

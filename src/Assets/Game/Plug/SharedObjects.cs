@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class SharedObjects : MonoBehaviour
+{
+	public Object[] objects;
+}
