@@ -15,7 +15,6 @@ namespace UnityEngine
 	public sealed class Coroutine : YieldInstruction
 	{
 		internal IEnumerator routine;
-		internal MonoBehaviour owner;
 		internal object waitFor;
 		internal int yieldFrame;
 		internal bool done;
@@ -96,17 +95,23 @@ namespace UnityEngine
 
 		internal static void RequestLevel(string name) { s_pendingLevel = name; }
 
-		// One frame: Start, then Update, for active and enabled components; coroutines; a requested level change.
+		// One frame: the level requested in the last one, if any; Start, then Update, for active and enabled
+		// components; coroutines.
 		public static void Frame()
 		{
+			if (s_pendingLevel != null)
+			{
+				string level = s_pendingLevel;
+				s_pendingLevel = null;
+				LoadScene(level);
+			}
 			frameCount++;
 			double now = s_clock.Elapsed.TotalSeconds;
 			Time.deltaTime = s_lastFrame == 0 ? 0f : (float)(now - s_lastFrame);
 			Time.time += Time.deltaTime;
 			s_lastFrame = now;
 
-			List<Component> live = AllComponents(true);
-			foreach (Component c in live)
+			foreach (Component c in AllComponents(true))
 			{
 				MonoBehaviour mb = c as MonoBehaviour;
 				if (mb == null || mb.started) continue;
@@ -123,18 +128,11 @@ namespace UnityEngine
 				if (!co.done && co.Ready) co.Step();
 			}
 			s_coroutines.RemoveAll(co => co.done);
-
-			if (s_pendingLevel != null)
-			{
-				string level = s_pendingLevel;
-				s_pendingLevel = null;
-				LoadScene(level);
-			}
 		}
 
 		internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
 		{
-			Coroutine co = new Coroutine { routine = routine, owner = owner };
+			Coroutine co = new Coroutine { routine = routine };
 			co.Step();
 			if (!co.done) s_coroutines.Add(co);
 			return co;
