@@ -78,7 +78,7 @@ namespace UnityEngine
 
 		public static void RegisterScene(string name, Action build) { s_scenes[name] = build; }
 
-		// Leaves the current scene (OnDestroy, coroutines stopped) and builds the named one.
+		// Leaves the current scene (OnDestroy, coroutines stopped) and builds the named one; null for none.
 		public static void LoadScene(string name)
 		{
 			foreach (Component c in AllComponents(false))
@@ -87,6 +87,7 @@ namespace UnityEngine
 			}
 			roots.Clear();
 			s_coroutines.Clear();
+			s_pendingLevel = null;
 			sceneName = name;
 			Action build;
 			if (name != null && s_scenes.TryGetValue(name, out build)) build();
@@ -117,7 +118,7 @@ namespace UnityEngine
 				if (mb == null || mb.started) continue;
 				mb.started = true;
 				object r = Invoke(mb, "Start");
-				if (r is IEnumerator routine) StartCoroutine(mb, routine);
+				if (r is IEnumerator routine) StartCoroutine(routine);
 			}
 			foreach (Component c in AllComponents(true))
 			{
@@ -130,7 +131,7 @@ namespace UnityEngine
 			s_coroutines.RemoveAll(co => co.done);
 		}
 
-		internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
+		internal static Coroutine StartCoroutine(IEnumerator routine)
 		{
 			Coroutine co = new Coroutine { routine = routine };
 			co.Step();

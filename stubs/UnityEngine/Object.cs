@@ -137,7 +137,7 @@ namespace UnityEngine
 
 		public Coroutine StartCoroutine(IEnumerator routine)
 		{
-			return EngineHost.StartCoroutine(this, routine);
+			return EngineHost.StartCoroutine(routine);
 		}
 	}
 
