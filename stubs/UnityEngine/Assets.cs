@@ -66,11 +66,9 @@ namespace UnityEngine
 
 		public WWW(string url)
 		{
-			this.url = url;
 			m_task = Task.Run(() => Fetch(url));
 		}
 
-		public string url { get; private set; }
 		public bool isDone { get { return m_task.IsCompleted; } }
 		public byte[] bytes { get { return m_task.IsCompletedSuccessfully ? m_task.Result : new byte[0]; } }
 		public string text { get { return System.Text.Encoding.UTF8.GetString(bytes); } }
