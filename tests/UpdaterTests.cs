@@ -109,18 +109,22 @@ public class UpdaterTests
 	[Fact]
 	public void FullUpdateDownloadsTheFullPackages()
 	{
+		// a full update is the newest version's full package alone
 		string packages = Run.NewDir();
-		Run.Zip(packages + "/1.7.1.zip", "db/b.txt");
+		Run.Zip(packages + "/1.7.1.zip", "db/a.txt");
+		int size = (int)new FileInfo(Run.Zip(packages + "/1.7.2.zip", "db/b.txt")).Length;
 		using (Run.Serve(packages, "--full"))
 		{
 			string data = Run.Data("1.7.0");
 			GTLogoAndUpdater.isFirstDownload = false;
 			Run.Start("logo_and_updater", data);
 			Assert.True(Run.Until(() => Player.ClickDialog()));
+			Assert.Equal(string.Format(Localization.Get("LABEL_1"), "1.7.2", size / 1024f / 1024f), Run.Label("Camera/update/dialog/label_1"));
 			Assert.True(Run.Until(() => EngineHost.sceneName == "defenders"));
 			Assert.True(GTLogoAndUpdater.isFirstDownload);
-			Assert.Equal("db/b.txt of 1.7.1.zip", File.ReadAllText(data + "/db/b.txt"));
-			Assert.Equal("1.7.1", File.ReadAllText(data + "/res_version.txt"));
+			Assert.Equal("db/b.txt of 1.7.2.zip", File.ReadAllText(data + "/db/b.txt"));
+			Assert.False(File.Exists(data + "/db/a.txt"));
+			Assert.Equal("1.7.2", File.ReadAllText(data + "/res_version.txt"));
 		}
 	}
 

@@ -33,12 +33,15 @@ public static class UpdateServer
 			{
 				return Results.Json(new Dictionary<string, object> { ["result"] = 1, ["error"] = "bad version: " + request.Query["version"] });
 			}
+			// a full update is the newest version's full package alone
+			List<string> zips = Directory.GetFiles(folder, "*.zip")
+				.Where(zip => ParseVersion(Path.GetFileNameWithoutExtension(zip)) is int[] v && Compare(v, version) > 0)
+				.OrderBy(zip => ParseVersion(Path.GetFileNameWithoutExtension(zip)), Comparer<int[]>.Create(Compare)).ToList();
+			if (full) zips = zips.TakeLast(1).ToList();
 			Dictionary<string, object> packages = new Dictionary<string, object>();
-			foreach (string zip in Directory.GetFiles(folder, "*.zip"))
+			foreach (string zip in zips)
 			{
 				string name = Path.GetFileNameWithoutExtension(zip);
-				int[] v = ParseVersion(name);
-				if (v == null || Compare(v, version) <= 0) continue;
 				string url = "http://" + request.Host + "/packages/" + Path.GetFileName(zip);
 				int size = (int)new FileInfo(zip).Length;
 				string md5 = Convert.ToHexStringLower(MD5.HashData(File.ReadAllBytes(zip)));
