@@ -33,11 +33,10 @@ public static class UpdateServer
 			{
 				return Results.Json(new Dictionary<string, object> { ["result"] = 1, ["error"] = "bad version: " + request.Query["version"] });
 			}
+			Func<string, int[]> versionOf = zip => ParseVersion(Path.GetFileNameWithoutExtension(zip));
+			List<string> zips = Directory.GetFiles(folder, "*.zip").Where(zip => versionOf(zip) is int[] v && Compare(v, version) > 0).ToList();
 			// a full update is the newest version's full package alone
-			List<string> zips = Directory.GetFiles(folder, "*.zip")
-				.Where(zip => ParseVersion(Path.GetFileNameWithoutExtension(zip)) is int[] v && Compare(v, version) > 0)
-				.OrderBy(zip => ParseVersion(Path.GetFileNameWithoutExtension(zip)), Comparer<int[]>.Create(Compare)).ToList();
-			if (full) zips = zips.TakeLast(1).ToList();
+			if (full) zips = zips.OrderBy(versionOf, Comparer<int[]>.Create(Compare)).TakeLast(1).ToList();
 			Dictionary<string, object> packages = new Dictionary<string, object>();
 			foreach (string zip in zips)
 			{
