@@ -119,6 +119,8 @@ public class ComponentTests
 		Window normal = new GameObject("normal").AddComponent<Window>();
 		GTUIEventDispatcher copy = new GameObject("copy").AddComponent<GTUIEventDispatcher>();
 		copy.clone(d);
+		GTUIEventDispatcher self = null;
+		d.RegisterEvent(e => self = e.self);
 		copy.receiver = other.gameObject;
 		copy.normal_receiver = normal.gameObject;
 		d.UnregisterEvent(count);
@@ -128,6 +130,7 @@ public class ComponentTests
 		Assert.Equal(new[] { "button ok False" }, normal.got);
 		Assert.Equal(6, window.got.Count);
 		Assert.Equal(4, calls);
+		Assert.Same(d, self);
 	}
 
 	class Receiver : MonoBehaviour

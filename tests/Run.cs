@@ -3,7 +3,6 @@ using System;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
-using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using Microsoft.AspNetCore.Builder;
@@ -55,7 +54,6 @@ static class Run
 	{
 		EngineHost.LoadScene(null);
 		EngineHost.quit = false;
-		typeof(GTFileDownloader).GetField("abort", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
 		Player.Setup(apk ?? Zip(NewDir() + "/game.apk", "assets/text/a.txt"), data, obb);
 		Output = new StringWriter();
 		Console.SetOut(TextWriter.Synchronized(Output));

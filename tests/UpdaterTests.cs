@@ -3,6 +3,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Security.Cryptography;
 using System.Text;
@@ -64,10 +65,11 @@ public class UpdaterTests
 	public void UpdateDownloadsExtractsAndRecordsThePackage()
 	{
 		string packages = Run.NewDir();
-		int size = (int)new FileInfo(Run.Zip(packages + "/1.7.1.zip", "text/a.txt")).Length;
+		string data = Run.Data("1.7.0");
+		string outside = "../" + Path.GetFileName(data) + ".txt";
+		int size = (int)new FileInfo(Run.Zip(packages + "/1.7.1.zip", "text/a.txt", outside)).Length;
 		using (Run.Serve(packages))
 		{
-			string data = Run.Data("1.7.0");
 			Run.Start("logo_and_updater", data);
 			Assert.True(Run.Until(() => Run.Find("Camera/update/dialog").gameObject.activeInHierarchy));
 			Assert.Equal(string.Format(Localization.Get("LABEL_1"), "1.7.1", size / 1024f / 1024f), Run.Label("Camera/update/dialog/label_1"));
@@ -80,6 +82,7 @@ public class UpdaterTests
 			Assert.Equal("text/a.txt of 1.7.1.zip", File.ReadAllText(data + "/text/a.txt"));
 			Assert.Equal("1.7.1", File.ReadAllText(data + "/res_version.txt"));
 			Assert.False(File.Exists(data + "/1.7.1.zip"));
+			Assert.False(File.Exists(data + "/" + outside));
 		}
 	}
 
@@ -268,6 +271,11 @@ public class UpdaterTests
 		Run.Start("obb", Run.Data(null));
 		Assert.True(Run.Until(() => EngineHost.sceneName == "logo_and_updater"));
 		Assert.True(Time.realtimeSinceStartup > 1);
+
+		// an OBB that cannot be opened is left, and the updater still comes
+		File.WriteAllText(obb, "not a zip");
+		Run.Start("obb", Run.Data(null), null, obb);
+		Assert.True(Run.Until(() => EngineHost.sceneName == "logo_and_updater"));
 	}
 
 	[Fact]
@@ -321,13 +329,16 @@ public class UpdaterTests
 		using (Run.Serve(packages))
 		{
 			Run.Start(null, Run.Data(null));
+			GTFileDownloader.Abort(); // as a left scene does; a later download still runs
 			string dir = Run.NewDir();
 			File.WriteAllBytes(dir + "/" + md5 + ".temp", bytes.Take(100).ToArray());
-			Assert.Equal(bytes, Download(url, dir + "/p.zip", bytes.Length, md5));
+			Assert.True(Download(url, dir + "/p.zip", bytes.Length, md5));
+			Assert.Equal(bytes, File.ReadAllBytes(dir + "/p.zip"));
 			Assert.False(File.Exists(dir + "/" + md5 + ".temp"));
 			File.WriteAllText(dir + "/q.zip", "stale");
-			Assert.Equal(bytes, Download(url, dir + "/q.zip", bytes.Length, md5));
+			Assert.True(Download(url, dir + "/q.zip", bytes.Length, md5));
 			Assert.Equal(md5, GTFileDownloader.Md5File(dir + "/q.zip"));
+			Assert.False(Download(url, dir + "/r.zip", bytes.Length, new string('0', 32)));
 
 			// bytes 0-0 asks for the whole file
 			int read = 0;
@@ -338,11 +349,53 @@ public class UpdaterTests
 		}
 	}
 
-	static byte[] Download(string url, string path, int size, string md5)
+	// true when the download completes, false on its error callback
+	static bool Download(string url, string path, int size, string md5)
 	{
+		bool complete = false;
 		ManualResetEventSlim done = new ManualResetEventSlim();
-		GTFileDownloader.DonwloadFileToPath(url, path, size, md5, null, fi => done.Set(), fi => done.Set());
+		GTFileDownloader.DonwloadFileToPath(url, path, size, md5, null, fi => { complete = true; done.Set(); }, fi => done.Set());
 		Assert.True(done.Wait(10000));
-		return File.ReadAllBytes(path);
+		return complete;
+	}
+
+	[Fact]
+	public void RequestWaitsForTheWholeHeaderAndFailsOnABadOrCutOne()
+	{
+		TcpListener listener = new TcpListener(IPAddress.Loopback, 80);
+		listener.Start();
+		try
+		{
+			Assert.Equal("response", Answer(listener, "HTTP", "/1.1 206 Partial Content\r\nContent-Length: 2\r\n\r\nab"));
+			Assert.Equal("error", Answer(listener, "<html>\r\n\r\n"));
+			Assert.Equal("error", Answer(listener, "HTTP/1.1 206 Partial Content\r\n"));
+		}
+		finally
+		{
+			listener.Stop();
+		}
+	}
+
+	// Sends each part as its own segment, then closes the connection.
+	static string Answer(TcpListener listener, params string[] parts)
+	{
+		string got = null;
+		ManualResetEventSlim done = new ManualResetEventSlim();
+		GTHttpWebRequest request = new GTHttpWebRequest("http://127.0.0.1/p");
+		request.BeginGetResponse(null, r => { got = "response"; done.Set(); }, r => { got = "error"; done.Set(); });
+		using (TcpClient client = listener.AcceptTcpClient())
+		{
+			client.NoDelay = true;
+			client.GetStream().Read(new byte[4096], 0, 4096);
+			foreach (string part in parts)
+			{
+				client.GetStream().Write(Encoding.ASCII.GetBytes(part));
+				Thread.Sleep(200);
+			}
+			done.Wait(1000);
+		}
+		Assert.True(done.Wait(5000));
+		request.Close();
+		return got;
 	}
 }

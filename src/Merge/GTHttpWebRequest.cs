@@ -124,6 +124,9 @@ public class GTHttpWebRequest
             m_socket.Close();
             m_socket = null;
         }
+        m_connect_args.Dispose();
+        m_send_args.Dispose();
+        m_recv_args.Dispose();
     }
 
 	public void AddRange( int from, int to )
@@ -217,37 +220,39 @@ public class GTHttpWebRequest
         m_data = buffer;
         m_data_size = buffer.Length;
 
-        if ( m_response == null && m_data_size > 4 ) {
-            if ( m_data[0] == 'H' 
-                && m_data[1] == 'T'
-                && m_data[2] == 'T'
-                && m_data[3] == 'P' ) {
-                
-                for ( int i = 0; i < m_data_size - 3; i++ ) {
-                    if ( m_data[i] == 13
-                    	&& m_data[i + 1] == 10
-                        && m_data[i + 2] == 13
-                        && m_data[i + 3] == 10 ) {
-                        m_header_length = i + 4;
-                        m_response = System.Text.Encoding.UTF8.GetString( m_data, 0, m_header_length );
-                        
-                        GTDebug.Log("GTHttpWebRequest::OnRecieve get response=" + m_response);
-                        
-                        if ( m_callback_response != null ) {
-                            AsyncResult ar = new AsyncResult();
-                            ar.AsyncState = m_state_response;
-                            m_callback_response.Invoke( ar );
-                        }
-                        
-                        break;
+        if ( m_response == null && m_data_size <= 4 && e.BytesTransferred > 0 ) {
+            Recieve();
+        }
+        else if ( m_response == null && e.BytesTransferred > 0
+            && m_data[0] == 'H' 
+            && m_data[1] == 'T'
+            && m_data[2] == 'T'
+            && m_data[3] == 'P' ) {
+            
+            for ( int i = 0; i < m_data_size - 3; i++ ) {
+                if ( m_data[i] == 13
+                	&& m_data[i + 1] == 10
+                    && m_data[i + 2] == 13
+                    && m_data[i + 3] == 10 ) {
+                    m_header_length = i + 4;
+                    m_response = System.Text.Encoding.UTF8.GetString( m_data, 0, m_header_length );
+                    
+                    GTDebug.Log("GTHttpWebRequest::OnRecieve get response=" + m_response);
+                    
+                    if ( m_callback_response != null ) {
+                        AsyncResult ar = new AsyncResult();
+                        ar.AsyncState = m_state_response;
+                        m_callback_response.Invoke( ar );
                     }
+                    
+                    break;
                 }
-                
-                if ( m_response == null ) {
-                    Recieve();
-                }
-                
             }
+            
+            if ( m_response == null ) {
+                Recieve();
+            }
+            
         }
         else {
             GTDebug.LogError("response error");
@@ -275,16 +280,16 @@ public class GTHttpWebRequest
     public int GetResponseContentLength()
     {
         string key_content_length = "Content-Length: ";
-        string value_content_length = m_response.Substring( m_response.IndexOf( key_content_length ) + key_content_length.Length );
+        string value_content_length = m_response.Substring( m_response.IndexOf( key_content_length, System.StringComparison.OrdinalIgnoreCase ) + key_content_length.Length );
         string value_content_length_CR = value_content_length.Substring( 0, value_content_length.IndexOf( "\r\n" ) );
         return System.Convert.ToInt32( value_content_length_CR );
     }
 
     public string GetResponseHeader( string key )
     {
-        int p = m_response.IndexOf( key );
+        int p = m_response.IndexOf( "\r\n" + key + ":", System.StringComparison.OrdinalIgnoreCase );
         if ( p >= 0 ) {
-            string value = m_response.Substring( p );
+            string value = m_response.Substring( p + 2 );
             return value.Substring( 0, value.IndexOf( "\r\n" ) );
         }
         return null;
@@ -346,7 +351,7 @@ public class GTHttpWebRequest
     {
         if ( e.SocketError != SocketError.Success ) {
             GTDebug.LogError("GTHttpWebRequest::OnReadStream error=" + e.SocketError.ToString());
-            
+            e.Dispose();
             Close();
             if (m_callback_error != null) {
                 AsyncResult ar = new AsyncResult();
@@ -358,6 +363,7 @@ public class GTHttpWebRequest
         }
 
         m_recieved_stream = e.BytesTransferred;
+        e.Dispose();
 
         if (m_callback_stream != null) {
             AsyncResult ar = new AsyncResult();

@@ -108,9 +108,10 @@ public class GTLauncher : MonoBehaviour
                         fileInfo.Directory.Create();
                     }
                     
-                    FileStream fileStream = fileInfo.Create();
-                    zipFile.Extract(fileStream);
-                    fileStream.Close();
+                    using (FileStream fileStream = fileInfo.Create())
+                    {
+                        zipFile.Extract(fileStream);
+                    }
                 }
             }
         }

@@ -231,7 +231,7 @@ public class GTFileDownloader {
 
 	public static void DonwloadFileToPath(string url, string path, int size, string md5, OnFileWrite write_callback, OnFileDownloadComplete callback, OnFileDownloadError error_callback)
 	{
-		
+		abort = false;
 		if(!new FileInfo(path).Directory.Exists)
 		{
 			new FileInfo(path).Directory.Create();
@@ -270,6 +270,12 @@ public class GTFileDownloader {
 			if(size_local ==  size)
 			{
 				File.Move(tempPath, path);
+				if(Md5File(path).ToLower() != md5.ToLower())
+				{
+					File.Delete(path);
+					error_callback(fi);
+					return;
+				}
 				DonwloadFileToPath(url, path, size, md5, write_callback, callback, fi.error_callback);
 				return;
 			}

@@ -809,6 +809,11 @@ public class GTLogoAndUpdater : MonoBehaviour
             if (GotoFilePosInZipArchive(zip, item.filenum, item.filepos))
             {
                 string output = String.Format("{0}/{1}", output_dir, item.filename);
+                if (!ExtraObb.IsInsideFolder(output_dir, output))
+                {
+                    Debug.LogError("skip entry outside output folder: " + item.filename);
+                    continue;
+                }
                 Debug.LogError("output="+ output);
                 FileInfo fi = new FileInfo(output);
                 if (!fi.Directory.Exists)
@@ -911,14 +916,14 @@ public class GTLogoAndUpdater : MonoBehaviour
             request.ContentType = "text/html;charset=UTF-8";
             //设定连接超时时间
             request.Timeout = 2000;
-            System.Net.HttpWebResponse response = (System.Net.HttpWebResponse)request.GetResponse();
-            System.IO.Stream myResponseStream = response.GetResponseStream();
-            System.IO.StreamReader myStreamReader = new System.IO.StreamReader(myResponseStream, System.Text.Encoding.GetEncoding("utf-8"));
-            string retString = myStreamReader.ReadToEnd();
-            myStreamReader.Close();
-            myResponseStream.Close();
-            error = null;
-            return retString;
+            using (System.Net.HttpWebResponse response = (System.Net.HttpWebResponse)request.GetResponse())
+            using (System.IO.Stream myResponseStream = response.GetResponseStream())
+            using (System.IO.StreamReader myStreamReader = new System.IO.StreamReader(myResponseStream, System.Text.Encoding.GetEncoding("utf-8")))
+            {
+                string retString = myStreamReader.ReadToEnd();
+                error = null;
+                return retString;
+            }
         }
         catch (Exception ex)
         {
@@ -1142,7 +1147,7 @@ public class GTLogoAndUpdater : MonoBehaviour
                 }
                 catch (Exception exc_0)
                 {
-                    GTDebug.LogError("GTLogoAndUpdater::DeleteDirectory child error=" + exc_0.ToString() + ",path=" + childs.ToString());
+                    GTDebug.LogError("GTLogoAndUpdater::DeleteDirectory child error=" + exc_0.ToString() + ",path=" + child.FullName);
                 }                
             }
 
@@ -1152,7 +1157,7 @@ public class GTLogoAndUpdater : MonoBehaviour
             }
             catch (Exception exc_1)
             {
-                GTDebug.LogError("GTLogoAndUpdater::DeleteDirectory error=" + exc_1.ToString() + ",path=" + childs.ToString());
+                GTDebug.LogError("GTLogoAndUpdater::DeleteDirectory error=" + exc_1.ToString() + ",path=" + path);
             }
             
         }                
@@ -1485,7 +1490,7 @@ public class GTLogoAndUpdater : MonoBehaviour
                     {
                         if (m_downloading_index > i)
                         {
-                            total_wrote += ((int)m_packages[i]["size_update"]);
+                            total_wrote += ((int)m_packages[i][m_need_full_res ? "size_full" : "size_update"]);
                         }
                         else
                         {

@@ -74,6 +74,7 @@ public class ExtraObb : MonoBehaviour {
 		if (!MallocUnZipBuffer(unZipBufflen))
 		{
 			Debug.LogError("can't malloc memery");
+			is_extra_zip = false;
 			yield break;
 		}
 		
@@ -82,6 +83,7 @@ public class ExtraObb : MonoBehaviour {
 		{
 			Debug.LogError(string.Format("open zip archive : {0} failed!", path));
 			FreeUnZipBuffer();
+			is_extra_zip = false;
 			yield break;
 		}
 		if (!GotoFirstFileInZipArchive(zip))
@@ -89,6 +91,7 @@ public class ExtraObb : MonoBehaviour {
 			Debug.LogError(string.Format("goto first file failed!"));
 			CloseZipArchive(zip);
 			FreeUnZipBuffer();
+			is_extra_zip = false;
 			yield break;
 		}
 		
@@ -170,7 +173,7 @@ public class ExtraObb : MonoBehaviour {
 		Application.targetFrameRate = targetFrameRate;
 	}
 	
-	private static bool IsInsideFolder(string baseDir, string path)
+	public static bool IsInsideFolder(string baseDir, string path)
 	{
 		try
 		{

@@ -17,8 +17,8 @@ public class BattleUiPlug : MonoBehaviour {
             if (m_LinkObjs != null && m_LinkObjs.Count > 0) {
                 for (int index = 0; index != m_LinkObjs.Count; ++index) {
                     m_LinkObjs[index].SetActive(true);
-                    finish = true;
                 }
+                finish = true;
             }
             else if (RunLoad) {
                 string prefabname = PrefabName;
