@@ -272,7 +272,7 @@ public class UpdaterTests
 		Assert.True(Run.Until(() => EngineHost.sceneName == "logo_and_updater"));
 		Assert.True(Time.realtimeSinceStartup > 1);
 
-		// an OBB that cannot be opened is left, and the updater still comes
+		// an OBB that cannot be opened does not hold back the updater
 		File.WriteAllText(obb, "not a zip");
 		Run.Start("obb", Run.Data(null), null, obb);
 		Assert.True(Run.Until(() => EngineHost.sceneName == "logo_and_updater"));
