@@ -282,25 +282,25 @@ public class GTLogoAndUpdater : MonoBehaviour
 
         m_panel_logo = this.gameObject.transform.Find("Camera/logo").gameObject;
 
-        m_logo_cover = ((Transform)this.gameObject.transform.Find("Camera/logo/cover")).GetComponent<UITexture>();
+        m_logo_cover = this.gameObject.transform.Find("Camera/logo/cover").GetComponent<UITexture>();
 
 
         m_panel_update = this.gameObject.transform.Find("Camera/update").gameObject;
                 
-        m_update_cover = ((Transform)this.gameObject.transform.Find("Camera/update/cover")).GetComponent<UITexture>();
-        m_update_label = ((Transform)this.gameObject.transform.Find("Camera/update/label_state")).GetComponent<UILabel>();
+        m_update_cover = this.gameObject.transform.Find("Camera/update/cover").GetComponent<UITexture>();
+        m_update_label = this.gameObject.transform.Find("Camera/update/label_state").GetComponent<UILabel>();
         m_lock = new System.Object();
         m_update_label.text = Localization.Get("LABEL_STATE_CHECK_VERSION");
-        m_dialog_label_button = ((Transform)this.gameObject.transform.Find("Camera/update/dialog/label_button_beauty")).GetComponent<UILabel>();
-        m_dialog_label_title = ((Transform)this.gameObject.transform.Find("Camera/update/dialog/label_0")).GetComponent<UILabel>();
-        m_dialog_label_size = ((Transform)this.gameObject.transform.Find("Camera/update/dialog/label_1")).GetComponent<UILabel>();
-        m_dialog_label_netstate = ((Transform)this.gameObject.transform.Find("Camera/update/dialog/label_2")).GetComponent<UILabel>();
-        m_dialog_label_one_text = ((Transform)this.gameObject.transform.Find("Camera/update/dialog/label_3")).GetComponent<UILabel>();
+        m_dialog_label_button = this.gameObject.transform.Find("Camera/update/dialog/label_button_beauty").GetComponent<UILabel>();
+        m_dialog_label_title = this.gameObject.transform.Find("Camera/update/dialog/label_0").GetComponent<UILabel>();
+        m_dialog_label_size = this.gameObject.transform.Find("Camera/update/dialog/label_1").GetComponent<UILabel>();
+        m_dialog_label_netstate = this.gameObject.transform.Find("Camera/update/dialog/label_2").GetComponent<UILabel>();
+        m_dialog_label_one_text = this.gameObject.transform.Find("Camera/update/dialog/label_3").GetComponent<UILabel>();
         m_dialog = this.gameObject.transform.Find("Camera/update/dialog").gameObject;
-        m_dialog_button = ((Transform)this.gameObject.transform.Find("Camera/update/dialog/button")).GetComponent<UITexture>();
+        m_dialog_button = this.gameObject.transform.Find("Camera/update/dialog/button").GetComponent<UITexture>();
 
         m_progress = this.gameObject.transform.Find("Camera/update/progress").gameObject;
-        m_progress_texture = ((Transform)this.gameObject.transform.Find("Camera/update/progress/progress")).GetComponent<UITexture>();
+        m_progress_texture = this.gameObject.transform.Find("Camera/update/progress/progress").GetComponent<UITexture>();
         if (Language.nation == Language.Nation.Malaysia || Language.nation == Language.Nation.Africa)
         {
             int mark = 1;
@@ -311,41 +311,41 @@ public class GTLogoAndUpdater : MonoBehaviour
 
             if (mark == 0)
             {
-                m_progress_texture = ((Transform)this.gameObject.transform.Find("Camera/update/progress/malaysia_chinese_progress")).GetComponent<UITexture>();
-                ((Transform)this.gameObject.transform.Find("Camera/update/progress/malaysia_chinese_progress")).gameObject.SetActive(true);
-                ((Transform)this.gameObject.transform.Find("Camera/update/progress/malaysia_chinese_bg")).gameObject.SetActive(true);
-                ((Transform)this.gameObject.transform.Find("Camera/update/progress/malaysia_english_progress")).gameObject.SetActive(false);
-                ((Transform)this.gameObject.transform.Find("Camera/update/progress/malaysia_english_bg")).gameObject.SetActive(false);
-                ((Transform)this.gameObject.transform.Find("Camera/update/progress/progress")).gameObject.SetActive(false);
-                ((Transform)this.gameObject.transform.Find("Camera/update/progress/bg")).gameObject.SetActive(false);
+                m_progress_texture = this.gameObject.transform.Find("Camera/update/progress/malaysia_chinese_progress").GetComponent<UITexture>();
+                this.gameObject.transform.Find("Camera/update/progress/malaysia_chinese_progress").gameObject.SetActive(true);
+                this.gameObject.transform.Find("Camera/update/progress/malaysia_chinese_bg").gameObject.SetActive(true);
+                this.gameObject.transform.Find("Camera/update/progress/malaysia_english_progress").gameObject.SetActive(false);
+                this.gameObject.transform.Find("Camera/update/progress/malaysia_english_bg").gameObject.SetActive(false);
+                this.gameObject.transform.Find("Camera/update/progress/progress").gameObject.SetActive(false);
+                this.gameObject.transform.Find("Camera/update/progress/bg").gameObject.SetActive(false);
             }
             else if (mark == 1)
             {
-                m_progress_texture = ((Transform)this.gameObject.transform.Find("Camera/update/progress/malaysia_english_progress")).GetComponent<UITexture>();
-                ((Transform)this.gameObject.transform.Find("Camera/update/progress/malaysia_chinese_progress")).gameObject.SetActive(false);
-                ((Transform)this.gameObject.transform.Find("Camera/update/progress/malaysia_chinese_bg")).gameObject.SetActive(false);
-                ((Transform)this.gameObject.transform.Find("Camera/update/progress/malaysia_english_progress")).gameObject.SetActive(true);
-                ((Transform)this.gameObject.transform.Find("Camera/update/progress/malaysia_english_bg")).gameObject.SetActive(true);
-                ((Transform)this.gameObject.transform.Find("Camera/update/progress/progress")).gameObject.SetActive(false);
-                ((Transform)this.gameObject.transform.Find("Camera/update/progress/bg")).gameObject.SetActive(false);
+                m_progress_texture = this.gameObject.transform.Find("Camera/update/progress/malaysia_english_progress").GetComponent<UITexture>();
+                this.gameObject.transform.Find("Camera/update/progress/malaysia_chinese_progress").gameObject.SetActive(false);
+                this.gameObject.transform.Find("Camera/update/progress/malaysia_chinese_bg").gameObject.SetActive(false);
+                this.gameObject.transform.Find("Camera/update/progress/malaysia_english_progress").gameObject.SetActive(true);
+                this.gameObject.transform.Find("Camera/update/progress/malaysia_english_bg").gameObject.SetActive(true);
+                this.gameObject.transform.Find("Camera/update/progress/progress").gameObject.SetActive(false);
+                this.gameObject.transform.Find("Camera/update/progress/bg").gameObject.SetActive(false);
             }
             else
             {
-                m_progress_texture = ((Transform)this.gameObject.transform.Find("Camera/update/progress/progress")).GetComponent<UITexture>();
-                ((Transform)this.gameObject.transform.Find("Camera/update/progress/malaysia_chinese_progress")).gameObject.SetActive(false);
-                ((Transform)this.gameObject.transform.Find("Camera/update/progress/malaysia_chinese_bg")).gameObject.SetActive(false);
-                ((Transform)this.gameObject.transform.Find("Camera/update/progress/malaysia_english_progress")).gameObject.SetActive(false);
-                ((Transform)this.gameObject.transform.Find("Camera/update/progress/malaysia_english_bg")).gameObject.SetActive(false);
-                ((Transform)this.gameObject.transform.Find("Camera/update/progress/progress")).gameObject.SetActive(true);
-                ((Transform)this.gameObject.transform.Find("Camera/update/progress/bg")).gameObject.SetActive(true);
+                m_progress_texture = this.gameObject.transform.Find("Camera/update/progress/progress").GetComponent<UITexture>();
+                this.gameObject.transform.Find("Camera/update/progress/malaysia_chinese_progress").gameObject.SetActive(false);
+                this.gameObject.transform.Find("Camera/update/progress/malaysia_chinese_bg").gameObject.SetActive(false);
+                this.gameObject.transform.Find("Camera/update/progress/malaysia_english_progress").gameObject.SetActive(false);
+                this.gameObject.transform.Find("Camera/update/progress/malaysia_english_bg").gameObject.SetActive(false);
+                this.gameObject.transform.Find("Camera/update/progress/progress").gameObject.SetActive(true);
+                this.gameObject.transform.Find("Camera/update/progress/bg").gameObject.SetActive(true);
             }
         }
 
         proWidth = m_progress_texture.width;
-        m_progress_poly = ((Transform)this.gameObject.transform.Find("Camera/update/progress/poly")).GetComponent<UITexture>();
-        m_progress_label = ((Transform)this.gameObject.transform.Find("Camera/update/progress/label_ver_progress")).GetComponent<UILabel>();
-        m_label_ver_self = ((Transform)this.gameObject.transform.Find("Camera/update/progress/label_ver_0")).GetComponent<UILabel>();
-        m_label_ver_server = ((Transform)this.gameObject.transform.Find("Camera/update/progress/label_ver_1")).GetComponent<UILabel>();
+        m_progress_poly = this.gameObject.transform.Find("Camera/update/progress/poly").GetComponent<UITexture>();
+        m_progress_label = this.gameObject.transform.Find("Camera/update/progress/label_ver_progress").GetComponent<UILabel>();
+        m_label_ver_self = this.gameObject.transform.Find("Camera/update/progress/label_ver_0").GetComponent<UILabel>();
+        m_label_ver_server = this.gameObject.transform.Find("Camera/update/progress/label_ver_1").GetComponent<UILabel>();
 
         m_poly_frames = new Texture2D[3];
         m_poly_frames[0] = Resources.Load<Texture2D>("ui/update/poly");
@@ -1373,7 +1373,7 @@ public class GTLogoAndUpdater : MonoBehaviour
 
     private void DownloadPackage(int index)
     {
-        JsonData package = ((JsonData)m_packages[index]);
+        JsonData package = m_packages[index];
         string version = (string)package["version"];
         string url = string.Empty;
         string md5 = string.Empty;
@@ -1421,7 +1421,7 @@ public class GTLogoAndUpdater : MonoBehaviour
 
     IEnumerator OnOneFileDone()
     {
-        JsonData package = ((JsonData)m_packages[m_downloading_index]);
+        JsonData package = m_packages[m_downloading_index];
         string version = (string)package["version"];
 
         string path = GTResourceManagerBase.GetExtPath() + "/" + version + ".zip";

@@ -120,8 +120,8 @@ public class GTUIEventDispatcher : MonoBehaviour
 				}
 				else
 				{
-					((MonoBehaviour)target).SendMessage(onClickToBaseWindow,m_event,SendMessageOptions.RequireReceiver);
-					((MonoBehaviour)target).SendMessage(onClick,m_event,SendMessageOptions.RequireReceiver);
+					target.SendMessage(onClickToBaseWindow,m_event,SendMessageOptions.RequireReceiver);
+					target.SendMessage(onClick,m_event,SendMessageOptions.RequireReceiver);
 				}
 				
 				if(m_ClickEventListener.Count > 0)
@@ -176,7 +176,7 @@ public class GTUIEventDispatcher : MonoBehaviour
 				}
 				else
 				{
-					((MonoBehaviour)target).SendMessage(onPress,m_event,SendMessageOptions.RequireReceiver);
+					target.SendMessage(onPress,m_event,SendMessageOptions.RequireReceiver);
 				}
 				
 				if(m_PressEventListener.Count > 0)
