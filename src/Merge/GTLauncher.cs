@@ -38,13 +38,13 @@ public class GTLauncher : MonoBehaviour
         Application.targetFrameRate = 30;        
         
         string path = GTResourceManagerBase.GetExtPath() + "/Ixnevia3D.dll";
-        byte[] ass = System.IO.File.ReadAllBytes(path);
+        byte[] encrypted = System.IO.File.ReadAllBytes(path);
         
         float st = Time.realtimeSinceStartup;
-        byte[] byt = ResEncryptDecrypt.DecryptBinaryFromFileData(ass);
+        byte[] decrypted = ResEncryptDecrypt.DecryptBinaryFromFileData(encrypted);
         GTDebug.LogError("GTLauncher load cost:" + (Time.realtimeSinceStartup - st)); 
         
-        m_logic_asm = Assembly.Load( byt );
+        m_logic_asm = Assembly.Load( decrypted );
         
         m_scene_manager_type = m_logic_asm.GetType("GTSceneManager");
         
@@ -70,13 +70,13 @@ public class GTLauncher : MonoBehaviour
         }
         m_sb_cache.Remove(0, m_sb_cache.Length);
         m_sb_cache.Append(type);
-        Type tri = System.Type.GetType( m_sb_cache.ToString() );
+        Type result = System.Type.GetType( m_sb_cache.ToString() );
 
-        if (tri != null) return tri;
+        if (result != null) return result;
         m_sb_cache.Append(",Ixnevia3D");
-        tri = System.Type.GetType( m_sb_cache.ToString() );
+        result = System.Type.GetType( m_sb_cache.ToString() );
         
-        return tri;
+        return result;
     }
 
     private void ExtractFilesFromAPK()

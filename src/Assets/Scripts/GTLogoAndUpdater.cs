@@ -382,9 +382,9 @@ public class GTLogoAndUpdater : MonoBehaviour
 
         if (m_FontAssetBundle == null)
         {
-            AssetBundleHolder ho = new AssetBundleHolder();
-            yield return StartCoroutine(loadFontAssetBundleAsyn(ho));
-            m_FontAssetBundle = ho.assetBundle;
+            AssetBundleHolder holder = new AssetBundleHolder();
+            yield return StartCoroutine(loadFontAssetBundleAsyn(holder));
+            m_FontAssetBundle = holder.assetBundle;
         }
 
         if (m_FontAssetBundle != null)
@@ -402,10 +402,10 @@ public class GTLogoAndUpdater : MonoBehaviour
                     beautyFont = m_ShareFonts[1] as Font;
                 }
 
-                UILabel[] labels2 = this.gameObject.GetComponentsInChildren<UILabel>(true);
-                for (int i = 0, imax = labels2.Length; i != imax; ++i)
+                UILabel[] labels = this.gameObject.GetComponentsInChildren<UILabel>(true);
+                for (int i = 0, imax = labels.Length; i != imax; ++i)
                 {
-                    UILabel la = labels2[i];
+                    UILabel la = labels[i];
 
                     if (la.gameObject.name.Contains("beauty"))
                     {
@@ -421,10 +421,10 @@ public class GTLogoAndUpdater : MonoBehaviour
         else
         {
             m_ShareFonts = new UnityEngine.Object[2];
-            UILabel[] labels3 = this.gameObject.GetComponentsInChildren<UILabel>(true);
-            for (int i = 0, imax = labels3.Length; i != imax; ++i)
+            UILabel[] labels = this.gameObject.GetComponentsInChildren<UILabel>(true);
+            for (int i = 0, imax = labels.Length; i != imax; ++i)
             {
-                UILabel la = labels3[i];
+                UILabel la = labels[i];
 
                 if (la.gameObject.name.Contains("beauty"))
                 {
@@ -494,7 +494,7 @@ public class GTLogoAndUpdater : MonoBehaviour
     {
 
        
-        setScreenSolution();        
+        setScreenResolution();        
 
         yield return new WaitForEndOfFrame();
         yield return new WaitForEndOfFrame();
@@ -1145,9 +1145,9 @@ public class GTLogoAndUpdater : MonoBehaviour
                 {
                     child.Delete(true);
                 }
-                catch (Exception exc_0)
+                catch (Exception exc)
                 {
-                    GTDebug.LogError("GTLogoAndUpdater::DeleteDirectory child error=" + exc_0.ToString() + ",path=" + child.FullName);
+                    GTDebug.LogError("GTLogoAndUpdater::DeleteDirectory child error=" + exc.ToString() + ",path=" + child.FullName);
                 }                
             }
 
@@ -1155,9 +1155,9 @@ public class GTLogoAndUpdater : MonoBehaviour
             {
                 dir.Delete(true);
             }
-            catch (Exception exc_1)
+            catch (Exception exc)
             {
-                GTDebug.LogError("GTLogoAndUpdater::DeleteDirectory error=" + exc_1.ToString() + ",path=" + path);
+                GTDebug.LogError("GTLogoAndUpdater::DeleteDirectory error=" + exc.ToString() + ",path=" + path);
             }
             
         }                
@@ -1279,13 +1279,13 @@ public class GTLogoAndUpdater : MonoBehaviour
                 m_to_logo_fade_out = false;
                 m_logo_cover.alpha = 1f;
                 m_BlackFrame = 0;
-                setScreenSolution();
+                setScreenResolution();
             }
         }
         
     }
 
-    void setScreenSolution()
+    void setScreenResolution()
     {
 
         float ratio = ScreenResolution.setResolution();
@@ -1435,11 +1435,11 @@ public class GTLogoAndUpdater : MonoBehaviour
             {
                 File.Delete(path);
             }
-            catch (Exception as_e)
+            catch (Exception exc)
             {
-                if (as_e != null)
+                if (exc != null)
                 {
-                    GTDebug.LogError("delete used zip failed!path=" + path+ ",error="+as_e.ToString());
+                    GTDebug.LogError("delete used zip failed!path=" + path+ ",error="+exc.ToString());
                 }
             }
             
@@ -1501,16 +1501,16 @@ public class GTLogoAndUpdater : MonoBehaviour
                 total_wrote += m_file_size_wrote;
                 int total_size = m_size_total;
                 float progress = ((float)total_wrote / (float)total_size) * 100;
-                float tsiz = m_size_total * 1.0f / 1024 / 1024;
-                float wrot = total_wrote * 1.0f / 1024 / 1024;
-                float spee = m_file_speed / 1024;
+                float total_mb = m_size_total * 1.0f / 1024 / 1024;
+                float wrote_mb = total_wrote * 1.0f / 1024 / 1024;
+                float speed_kb = m_file_speed / 1024;
 
-                if (spee < 0.0f)
+                if (speed_kb < 0.0f)
                 {
-                    spee = 0;
+                    speed_kb = 0;
                 }
 
-                UpdateLabel(String.Format(Localization.Get("LABEL_STATE_UPDATE_SPEED"), spee, wrot, tsiz));
+                UpdateLabel(String.Format(Localization.Get("LABEL_STATE_UPDATE_SPEED"), speed_kb, wrote_mb, total_mb));
                 UpdateProgress(progress);
                 m_file_size = -1;
                 m_file_size_wrote = -1;
@@ -1603,9 +1603,9 @@ public class GTLogoAndUpdater : MonoBehaviour
     {
         if (m_to_logo_fade_out)
         {
-            if (fram < 2)
+            if (frame < 2)
             {
-                fram++;
+                frame++;
             }
             else
             {
@@ -1613,7 +1613,7 @@ public class GTLogoAndUpdater : MonoBehaviour
                 OnUpdateFadeInDone();
                 OnShowUpdate();
                 m_to_logo_fade_out = false;
-                fram = 0;
+                frame = 0;
             }
         }
 
@@ -1798,5 +1798,5 @@ public class GTLogoAndUpdater : MonoBehaviour
 
     private bool isGoogle;
 
-    private int fram;
+    private int frame;
 }

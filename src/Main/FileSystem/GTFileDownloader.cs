@@ -51,7 +51,7 @@ public class GTFileDownloader {
 	static FileStream m_file_opened;
 	static readonly int  BUFFER_SIZE = 2048;
 	[DllImport(LIBNAME, CallingConvention = CallingConvention.Cdecl)]
-	private static extern string MD5_file(string size);	
+	private static extern string MD5_file(string path);	
 	//异步请求远程Web请求  
 	public static void Request(string url,int begin,int end ,OnResponseRead readCallback,OnDownloadComplete completeCallback,OnError errorCallback,object userData)
 	{
@@ -116,13 +116,13 @@ public class GTFileDownloader {
 			else if(!string.IsNullOrEmpty(range) && range.StartsWith("bytes"))
 			{
 				int byteIndex = range.IndexOf(' ');
-				int lineIndex = range.IndexOf('-');
-				int dotIndex = range.IndexOf('/');
-				if(byteIndex >= 0 && lineIndex >= 0 && dotIndex >= 0)
+				int dashIndex = range.IndexOf('-');
+				int slashIndex = range.IndexOf('/');
+				if(byteIndex >= 0 && dashIndex >= 0 && slashIndex >= 0)
 				{
-					string begin = range.Substring(byteIndex+1,lineIndex - byteIndex-1 );
-					string end = range.Substring(lineIndex+1,dotIndex - lineIndex-1 );
-					string size = range.Substring(dotIndex+1);
+					string begin = range.Substring(byteIndex+1,dashIndex - byteIndex-1 );
+					string end = range.Substring(dashIndex+1,slashIndex - dashIndex-1 );
+					string size = range.Substring(slashIndex+1);
 					int begin_index = Convert.ToInt32(begin);
 					int end_index = Convert.ToInt32(end);
 					int size_int = Convert.ToInt32(size);

@@ -16,49 +16,49 @@ public class GTParamComponent : MonoBehaviour {
 	void				Start () {
 		if(string.IsNullOrEmpty(m_ComponentName) == false)
 		{
-			Component cpnnt = gameObject.AddComponent(GTLauncher.GetType(m_ComponentName));
-			if(cpnnt != null)
+			Component component = gameObject.AddComponent(GTLauncher.GetType(m_ComponentName));
+			if(component != null)
 			{
 				bool noExceptionParamFind = false;
 
 				if(m_ObjParams != null && m_ObjParams.Length > 0)
 				{
-					cpnnt.SendMessage("getObjParam",m_ObjParams,SendMessageOptions.DontRequireReceiver);
+					component.SendMessage("getObjParam",m_ObjParams,SendMessageOptions.DontRequireReceiver);
 					noExceptionParamFind = true;
 				}
 				if(m_IntParams != null && m_IntParams.Length > 0)
 				{
-					cpnnt.SendMessage("getIntParam",m_IntParams,SendMessageOptions.DontRequireReceiver);
+					component.SendMessage("getIntParam",m_IntParams,SendMessageOptions.DontRequireReceiver);
 					noExceptionParamFind = true;
 				}
 				if(m_FloatParams != null && m_FloatParams.Length > 0)
 				{
-					cpnnt.SendMessage("getFloatParam",m_FloatParams,SendMessageOptions.DontRequireReceiver);
+					component.SendMessage("getFloatParam",m_FloatParams,SendMessageOptions.DontRequireReceiver);
 					noExceptionParamFind = true;
 				}
 				if(m_DoubleParams != null && m_DoubleParams.Length > 0)
 				{
-					cpnnt.SendMessage("getDoubleParam",m_DoubleParams,SendMessageOptions.DontRequireReceiver);
+					component.SendMessage("getDoubleParam",m_DoubleParams,SendMessageOptions.DontRequireReceiver);
 					noExceptionParamFind = true;
 				}
 				if(m_MonoParams != null && m_MonoParams.Length > 0)
 				{
-					cpnnt.SendMessage("getMonoParam",m_MonoParams,SendMessageOptions.DontRequireReceiver);
+					component.SendMessage("getMonoParam",m_MonoParams,SendMessageOptions.DontRequireReceiver);
 					noExceptionParamFind = true;
 				}
 				if(m_BoolParams != null && m_BoolParams.Length > 0)
 				{
-					cpnnt.SendMessage("getBoolParam",m_BoolParams,SendMessageOptions.DontRequireReceiver);
+					component.SendMessage("getBoolParam",m_BoolParams,SendMessageOptions.DontRequireReceiver);
 					noExceptionParamFind = true;
 				}
 				if(m_StrParams != null && m_StrParams.Length > 0)
 				{
-					cpnnt.SendMessage("getStrParam",m_StrParams,SendMessageOptions.DontRequireReceiver);
+					component.SendMessage("getStrParam",m_StrParams,SendMessageOptions.DontRequireReceiver);
 					noExceptionParamFind = true;
 				}
 				if(m_AnimParams != null && m_AnimParams.Length > 0)
 				{
-					cpnnt.SendMessage("getAnimParam",m_AnimParams,SendMessageOptions.DontRequireReceiver);
+					component.SendMessage("getAnimParam",m_AnimParams,SendMessageOptions.DontRequireReceiver);
 					noExceptionParamFind = true;
 				}
 				if(m_SystemObjParams != null && m_SystemObjParams.Length > 0)
@@ -69,7 +69,7 @@ public class GTParamComponent : MonoBehaviour {
 				//当有参数被加载到动态脚本挂载上时，发送消息 -------------------
 				if(noExceptionParamFind)
 				{
-					cpnnt.SendMessage("getParams",this,SendMessageOptions.DontRequireReceiver);
+					component.SendMessage("getParams",this,SendMessageOptions.DontRequireReceiver);
 				}
 			}
 		}

@@ -6,7 +6,7 @@ public class Hosts
 
 	//---------------------------TMP--------------------------------	
 	private static string s_TmpAccountServer		= "login.gamehost.example";
-	private static string s_TmpBacGroundServer	= "notice.gamehost.example"; 
+	private static string s_TmpBackGroundServer	= "notice.gamehost.example"; 
 	private static string s_TmpUpdateServer		= "update.gamehost.example";
 	private static string s_TmpUserActionServer	= "";
 	
@@ -27,7 +27,7 @@ public class Hosts
 	public static void setTmpHosts(string accountServer, string bgServer, string updateServer, string actionServer)
 	{
 		s_TmpAccountServer = accountServer;
-		s_TmpBacGroundServer = bgServer;
+		s_TmpBackGroundServer = bgServer;
 		s_TmpUpdateServer = updateServer;
 		s_TmpUserActionServer = actionServer;
 	}
@@ -123,9 +123,9 @@ public class Hosts
 			{
 				return s_DefaultHost;
 			}
-			if(!string.IsNullOrEmpty(s_TmpBacGroundServer))
+			if(!string.IsNullOrEmpty(s_TmpBackGroundServer))
 			{
-				return s_TmpBacGroundServer;
+				return s_TmpBackGroundServer;
 			}
 			
 			if(Language.nation == Language.Nation.Korea)

@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 
 public class GTAppListener  {
-	static private GTAppListener _getInstance;
+	static private GTAppListener _instance;
 	
 	
 	public List<ZSTransaction> transaction_list = new List<ZSTransaction>();
@@ -13,25 +13,25 @@ public class GTAppListener  {
 	}
 
 	static public GTAppListener getInstance() {
-		if (_getInstance == null){
+		if (_instance == null){
 			GTDebug.LogError(@"GTAppListener::getInstance instans is null!");
 		}
-		return _getInstance;
+		return _instance;
 	}
 	
 	static public void create(){
-		if(_getInstance != null){
+		if(_instance != null){
 			release();
 		}
 		
-		_getInstance = new GTAppListener();
+		_instance = new GTAppListener();
 		
 	}
 	
 	static public void release(){
-		if(_getInstance != null){
-			_getInstance.destroy();
-			_getInstance = null;
+		if(_instance != null){
+			_instance.destroy();
+			_instance = null;
 		}
 	}
 	
