@@ -38,7 +38,7 @@ public class GTUIManagerBase {
 	{
 		if(GTLauncher.IsVRMode())
 		{
-			return GTUIManagerBase.GetScreenScale() * Screen.height / 768f;
+			return GTUIManagerBase.GetScreenScale() * Screen.height / m_win_h_max;
 		}else
 		{
 			return 1f;

@@ -50,7 +50,7 @@ public class Hosts
 				{
 					if(ZSInterface.isAppstore)
 					{
-						if(ZSInterface.channel == 19001)
+						if(ZSInterface.channel == ZSInterface.Channel.AppStore)
 						{
 							if(appstorePackType == AppStorePackType.One)
 							{
@@ -139,7 +139,7 @@ public class Hosts
 				{
 					if(ZSInterface.isAppstore)
 					{
-						if(ZSInterface.channel == 19001)
+						if(ZSInterface.channel == ZSInterface.Channel.AppStore)
 						{
 							if(appstorePackType == AppStorePackType.One)
 							{
@@ -246,7 +246,7 @@ public class Hosts
 				{
 					if(ZSInterface.isAppstore)
 					{
-						if(ZSInterface.channel == 19001)
+						if(ZSInterface.channel == ZSInterface.Channel.AppStore)
 						{
 							if(appstorePackType == AppStorePackType.One)
 							{
