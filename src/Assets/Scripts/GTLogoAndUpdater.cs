@@ -211,8 +211,7 @@ public class GTLogoAndUpdater : MonoBehaviour
 
         // 读取编码
 
-        UnityEngine.Object locaOb = null;
-        locaOb = Resources.Load(Localization_path);
+        UnityEngine.Object locaOb = Resources.Load(Localization_path);
 
         if(locaOb == null)
         {            

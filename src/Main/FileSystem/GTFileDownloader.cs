@@ -128,8 +128,7 @@ public class GTFileDownloader {
 					int size_int = Convert.ToInt32(size);
 					if(begin_index == 0 && end_index == 0)
 					{
-						int last_index = size_int;
-						Request(state.url,0,last_index,state.readCallback,state.completeCallback,state.errorCallback,state.userData);
+						Request(state.url,0,size_int,state.readCallback,state.completeCallback,state.errorCallback,state.userData);
 					}
 					else
 					{
@@ -225,8 +224,7 @@ public class GTFileDownloader {
 	
 	static public string Md5File(string path)
 	{
-		string name = MD5_file(path);
-		return name;
+		return MD5_file(path);
 	}
 
 	public static void DonwloadFileToPath(string url, string path, int size, string md5, OnFileWrite write_callback, OnFileDownloadComplete callback, OnFileDownloadError error_callback)

@@ -4,8 +4,7 @@ using System.IO;
 public class GTResourceManagerBase {
 	public static string GetExtPath()
 	{
-		var extPath = "";
-		extPath = Application.persistentDataPath;
+		var extPath = Application.persistentDataPath;
 		if(!string.IsNullOrEmpty(extPath))
 		{
 		extPath = new DirectoryInfo (extPath).FullName;
@@ -18,10 +17,7 @@ public class GTResourceManagerBase {
 	//得到数据存储位置
 	public static string GetDataPath()
 	{
-		
-		string resPath = Application.streamingAssetsPath;
-		
-		return resPath;
+		return Application.streamingAssetsPath;
 	}
 	
 	public static string GetPlatformFolderForAssetBundles(RuntimePlatform platform)

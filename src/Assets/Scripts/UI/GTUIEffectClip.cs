@@ -16,8 +16,7 @@ public class GTUIEffectClip : MonoBehaviour
 		m_cam = panel.anchorCamera;
 		renderers = new List<Renderer>();
 		// 将自身以及所有子物体的渲染器加入进去。将固定clip功能应用于该代码控制范围内的所有物体。
-		Renderer[] array = this.GetComponentsInChildren<Renderer>(true);
-		renderers.AddRange(array);
+		renderers.AddRange(this.GetComponentsInChildren<Renderer>(true));
 	}
 
 	void Update()
