@@ -42,18 +42,18 @@ public class GTUIEventDispatcher : MonoBehaviour
 		
 		m_event.self	= this;
 	}
-	public	void	clone(GTUIEventDispatcher sour)
+	public	void	clone(GTUIEventDispatcher source)
 	{
-		onClick		= sour.onClick;
-		onPress		= sour.onPress;
-		onDrag		= sour.onDrag;
-		target		= sour.target;
+		onClick		= source.onClick;
+		onPress		= source.onPress;
+		onDrag		= source.onDrag;
+		target		= source.target;
 		m_event		= new Event();
-		m_event.sender	= sour.m_event.sender;
-		receiver	= sour.receiver; 
-		m_ClickEventListener = new List<EventCallback>(sour.m_ClickEventListener);
-		m_DragEventListener = new List<EventCallback>(sour.m_DragEventListener);
-		m_PressEventListener = new List<EventCallback>(sour.m_PressEventListener);
+		m_event.sender	= source.m_event.sender;
+		receiver	= source.receiver; 
+		m_ClickEventListener = new List<EventCallback>(source.m_ClickEventListener);
+		m_DragEventListener = new List<EventCallback>(source.m_DragEventListener);
+		m_PressEventListener = new List<EventCallback>(source.m_PressEventListener);
 		
 		m_event.self	= this;
 	}
